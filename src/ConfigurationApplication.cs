@@ -42,7 +42,7 @@ namespace AstroCalcApp
 
         // Accepte indifféremment « . » et « , » comme séparateur décimal : une valeur comme « 1,5 »
         // est une entrée plausible sur un système en français.
-        private static bool TryParseDouble(string texte, out double valeur)
+        internal static bool TryParseDouble(string texte, out double valeur)
             => double.TryParse(texte.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out valeur);
 
         /// <summary>
