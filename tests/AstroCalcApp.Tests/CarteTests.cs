@@ -11,9 +11,7 @@ public class CarteTests : AvecFenetre
     public void Calcul_TraceLaLigneDAzimutEtBalaieAuDessusDeLHorizonSeulement()
     {
         using MainForm fenetre = Ouvrir();
-        fenetre.champDecalage.Text = "2";
-        DefinirMoment(fenetre, new DateTime(2024, 6, 21, 12, 0, 0));
-        var jour = AstroPosition.GetSunPosition(new DateTimeOffset(2024, 6, 21, 12, 0, 0, TimeSpan.FromHours(2)), 47.1331986, 7.0603225);
+        HorizontalPosition jour = MidiDEte(fenetre);
         Assert.Equal($"definirLigneAzimut(47.1331986, 7.0603225, {N(jour.AzimuthDeg)}, false)", scriptsCarte[scriptsCarte.Count - 2]);
         Assert.Equal($"calculerPointsJaunes(47.1331986, 7.0603225, {N(jour.AzimuthDeg)}, 30, 0, {N(jour.AltitudeDeg)}, 0.25, 10, 20000, {fenetre.balayageId}, 14, true)", scriptsCarte.Last());
 

@@ -62,6 +62,14 @@ public abstract class AvecFenetre : IDisposable
         fenetre.champSecondes.Value = moment.Second;
     }
 
+    /// <summary>21 juin 2024 à midi (UTC+2) au point par défaut : le Soleil est haut.</summary>
+    protected static HorizontalPosition MidiDEte(MainForm fenetre)
+    {
+        fenetre.champDecalage.Text = "2";
+        DefinirMoment(fenetre, new DateTime(2024, 6, 21, 12, 0, 0));
+        return AstroPosition.GetSunPosition(new DateTimeOffset(2024, 6, 21, 12, 0, 0, TimeSpan.FromHours(2)), 47.1331986, 7.0603225);
+    }
+
     protected static DateTime Moment(MainForm fenetre)
         => fenetre.choixDate.Value.Date + new TimeSpan((int)fenetre.champHeures.Value, (int)fenetre.champMinutes.Value, (int)fenetre.champSecondes.Value);
 }

@@ -24,9 +24,7 @@ public class MainFormTests : AvecFenetre
     public void Position_SuitLaDateLAstreEtLeDecalageEtGardeLeDernierResultatSurUnChampIllisible()
     {
         using MainForm fenetre = Ouvrir();
-        fenetre.champDecalage.Text = "2";
-        DefinirMoment(fenetre, new DateTime(2024, 6, 21, 12, 0, 0));
-        var attendu = AstroPosition.GetSunPosition(new DateTimeOffset(2024, 6, 21, 12, 0, 0, TimeSpan.FromHours(2)), 47.1331986, 7.0603225);
+        HorizontalPosition attendu = MidiDEte(fenetre);
         Assert.Equal(attendu.AzimuthDeg.ToString("F2") + "°", fenetre.valeurAzimut.Text);
         Assert.Equal(attendu.AltitudeDeg.ToString("F2") + "°", fenetre.valeurAltitude.Text);
 
