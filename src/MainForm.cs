@@ -95,8 +95,7 @@ namespace AstroCalcApp
             choixSoleil.Checked = !config.AfficherLune;
             DefinirChampsDateHeure(DateTime.Now);
             choixLangue.Items.AddRange(Traductions.NomsLangues);
-            choixLangue.SelectedIndex = Traductions.Indice;
-            AppliquerTextes();
+            choixLangue.SelectedIndex = Traductions.Indice; // ChangerLangue applique les textes
             // Avertissements de config.ini : non bloquants, en pied de fenêtre.
             piedFenetre.Text = string.Join("   ", config.Avertissements);
 
