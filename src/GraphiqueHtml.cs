@@ -89,8 +89,8 @@ static class GraphiqueHtml
     // balayage affiché ne commence pas à P1 (navigation loin de l'objet).
     if (ligneViseeActive && derniereAltitudeObjet !== null) {
       distMin = Math.min(distMin, 0);
-      altMin = Math.min(altMin, derniereAltitudeObjet, derniereAltitudeObjetBase, ligneViseeActive.altitude);
-      altMax = Math.max(altMax, derniereAltitudeObjet, derniereAltitudeObjetBase, ligneViseeActive.altitude);
+      altMin = Math.min(altMin, derniereAltitudeObjet, derniereAltitudeObjetBase ?? derniereAltitudeObjet, ligneViseeActive.altitude);
+      altMax = Math.max(altMax, derniereAltitudeObjet, derniereAltitudeObjetBase ?? derniereAltitudeObjet, ligneViseeActive.altitude);
     }
 
     // Graphique inversé : l'observateur (point jaune cliqué) est à gauche, à la
@@ -160,8 +160,8 @@ static class GraphiqueHtml
 
       svg += '<circle class="pointVisee" cx="' + x2 + '" cy="' + y2 + '" r="3" />';
 
-      // Contrôle de visibilité : le terrain (tous les points du profil, hors les 2
-      // extrémités : pied de l'objet et observateur) passe-t-il au-dessus de la
+      // Contrôle de visibilité : le terrain (les points du profil strictement entre
+      // le pied de l'objet, à 0, et l'observateur, à D) passe-t-il au-dessus de la
       // ligne verte (pied) et/ou de la ligne rouge (sommet) ?
       if (derniereAltitudeObjetBase !== null && ligneViseeActive.distance > 0) {
         const D = ligneViseeActive.distance;
@@ -170,7 +170,8 @@ static class GraphiqueHtml
         let coupeVerte = false;
         let coupeRouge = false;
 
-        for (let i = 1; i < dernieresDistances.length - 1; i++) {
+        for (let i = 0; i < dernieresDistances.length; i++) {
+          if (dernieresDistances[i] <= 0 || dernieresDistances[i] >= D) { continue; }
           const fraction = dernieresDistances[i] / D;
           const altLigneRouge = derniereAltitudeObjet + (altObservateur - derniereAltitudeObjet) * fraction;
           const altLigneVerte = derniereAltitudeObjetBase + (altObservateur - derniereAltitudeObjetBase) * fraction;

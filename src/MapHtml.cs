@@ -200,13 +200,15 @@ internal static class MapHtml
     // Signale à l'application chaque fois que la vue (zoom ou déplacement) se
     // stabilise, pour qu'elle relance automatiquement le calcul (le balayage
     // dépend de ce qui est actuellement affiché).
-    let premierMoveendPasse = false;
+    // Le moveend du chargement initial (setView à la création de la carte) est
+    // déjà passé, avant cet abonnement : le premier reçu ici vient de l'utilisateur.
+    let premierMoveendPasse = true;
     carte.on('moveend', function () {
       if (ignorerMoveend) {
         return; // changement de vue commandé par l'application (rappel d'un point bleu)
       }
       if (!premierMoveendPasse) {
-        premierMoveendPasse = true; // ignore le tout premier (chargement initial)
+        premierMoveendPasse = true;
         return;
       }
       window.chrome.webview.postMessage(JSON.stringify({ type: 'carteInactive' }));
@@ -472,7 +474,8 @@ internal static class MapHtml
           resolve(null);
         }
       };
-      image.onerror = function () { resolve(null); };
+      // Erreur réseau (passagère) : la tuile sort du cache pour être redemandée au prochain appel.
+      image.onerror = function () { cacheTuilesElevation.delete(cle); resolve(null); };
       image.src = 'https://s3.amazonaws.com/elevation-tiles-prod/terrarium/' + z + '/' + x + '/' + y + '.png';
     });
 
@@ -667,7 +670,7 @@ internal static class MapHtml
             champ.classList.add('erreur'); // lieu introuvable : champ en rouge, pas de message bloquant
           }
         })
-        .catch(function () {})
+        .catch(function () { champ.classList.add('erreur'); }) // réseau ou réponse invalide : champ en rouge aussi
         .then(finAttenteReseau);
     }
 
