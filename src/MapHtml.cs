@@ -202,14 +202,9 @@ internal static class MapHtml
     // dépend de ce qui est actuellement affiché).
     // Le moveend du chargement initial (setView à la création de la carte) est
     // déjà passé, avant cet abonnement : le premier reçu ici vient de l'utilisateur.
-    let premierMoveendPasse = true;
     carte.on('moveend', function () {
       if (ignorerMoveend) {
         return; // changement de vue commandé par l'application (rappel d'un point bleu)
-      }
-      if (!premierMoveendPasse) {
-        premierMoveendPasse = true;
-        return;
       }
       window.chrome.webview.postMessage(JSON.stringify({ type: 'carteInactive' }));
     });
