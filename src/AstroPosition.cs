@@ -128,9 +128,9 @@ namespace AstroCalcApp
             var (raMoon, decMoon, _) = MoonEquatorialCoordinates(d);
 
             // Angle de position du bord éclairé, mesuré depuis le Nord équatorial.
-            double nScript = Math.Atan2(Math.Cos(decSun) * Math.Sin(raSun - raMoon),
-                                        Math.Sin(decSun) * Math.Cos(decMoon)
-                                        - Math.Cos(decSun) * Math.Sin(decMoon) * Math.Cos(raSun - raMoon));
+            double angleBordEclaire = Math.Atan2(Math.Cos(decSun) * Math.Sin(raSun - raMoon),
+                                                 Math.Sin(decSun) * Math.Cos(decMoon)
+                                                 - Math.Cos(decSun) * Math.Sin(decMoon) * Math.Cos(raSun - raMoon));
 
             // Angle parallactique de la Lune : passage du Nord équatorial au zénith local.
             double h = SiderealTime(d, lw) - raMoon;
@@ -140,7 +140,7 @@ namespace AstroCalcApp
 
             // The difference between the two angles can fall outside ±180°. For example, 190°
             // becomes −170° after the normalisation below, and −190° becomes 170°.
-            double angleDegrees = (nScript - nZenith) / Rad;
+            double angleDegrees = (angleBordEclaire - nZenith) / Rad;
 
             // Normalisation dans [-180°, 180°).
             angleDegrees = ((angleDegrees + 180.0) % 360.0 + 360.0) % 360.0 - 180.0;
@@ -291,10 +291,10 @@ namespace AstroCalcApp
             double lambdaRad = lambdaDeg * Rad;
             double betaRad = betaDeg * Rad;
 
-            double allonge = RightAscension(lambdaRad, betaRad, ObliquityEcliptic);
-            double deklin = Declination(lambdaRad, betaRad, ObliquityEcliptic);
+            double ascensionDroite = RightAscension(lambdaRad, betaRad, ObliquityEcliptic);
+            double declinaison = Declination(lambdaRad, betaRad, ObliquityEcliptic);
 
-            return (allonge, deklin, distanceKm);
+            return (ascensionDroite, declinaison, distanceKm);
         }
 
         /// <summary>Polynôme défini en puissances successives de T (c0 + c1·T + c2·T² + ...).</summary>
