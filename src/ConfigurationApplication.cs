@@ -77,13 +77,13 @@ namespace AstroCalcApp
                     // Normalise la casse de la clé (ex « hauteurobservateur » -> « HauteurObservateur »),
                     // puis mémorise la valeur brute des clés en lecture seule, avant toute suppression
                     // de commentaire en fin de ligne.
-                    foreach (string clesConnue in ClesConnues)
+                    foreach (string cleConnue in ClesConnues)
                     {
                         // Key names are compared without regard to case, and the canonical
                         // spelling is used from here on.
-                        if (string.Equals(cle, clesConnue, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(cle, cleConnue, StringComparison.OrdinalIgnoreCase))
                         {
-                            cle = clesConnue;
+                            cle = cleConnue;
                             break;
                         }
                     }
