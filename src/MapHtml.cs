@@ -820,7 +820,6 @@ internal static class MapHtml
     const pasMetres = echantillonnagePx * metresParPixel;
 
     const azimutOppose = (azimutDeg + 180) % 360;
-    const distanceMaxM = porteeMaxM;
     contexteBalayage = {
       p1LatLng: L.latLng(latP1, lngP1), azimutOppose: azimutOppose,
       altitudeTotaleP1: altitudeTotaleP1, altitudeBaseP1: altitudeBaseP1
@@ -830,7 +829,7 @@ internal static class MapHtml
     let dansLaVue = false;
     const maxIterations = 20000; // garde-fou
 
-    for (let d = 0, iterations = 0; d <= distanceMaxM && iterations < maxIterations; d += pasMetres, iterations++) {
+    for (let d = 0, iterations = 0; d <= porteeMaxM && iterations < maxIterations; d += pasMetres, iterations++) {
       const pointGeo = pointDestination(latP1, lngP1, azimutOppose, d);
       const latLng = L.latLng(pointGeo.lat, pointGeo.lng);
       const visible = bounds.contains(latLng);
