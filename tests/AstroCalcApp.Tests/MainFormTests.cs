@@ -92,7 +92,6 @@ public class MainFormTests : AvecFenetre
         Assert.Equal("Moon", fenetre.choixLune.Text);
         Assert.Contains("definirTextes(" + Traductions.TextesCarteJson() + ")", scriptsCarte);
         Assert.Contains("definirTextes(" + Traductions.TextesGraphiqueJson() + ")", scriptsGraphique);
-        fenetre.Close();
     }
 
     [Fact]
